@@ -1,20 +1,246 @@
 /* Stand-in for mDNSDLL.dll, the native mDNS stack that CALDEZO.mDNS calls
    through P/Invoke (src/Sources/NativeMethods.cs). It hands the mDNS work to
-   avahi-core, an in-process mDNS stack, running on its own poll thread. */
+   avahi-core, an in-process mDNS stack, running on its own poll thread; calls
+   from .NET take the poll's lock, callbacks run on the poll thread. */
+#include <stdint.h>
+#include <string.h>
+#include <avahi-common/domain.h>
+#include <avahi-common/error.h>
+#include <avahi-common/malloc.h>
 #include <avahi-common/thread-watch.h>
+#include <avahi-core/lookup.h>
 #include "server.h"
 
 enum { NoError = 0, UnknownErr = -65537, BadParamErr = -65540 };
+
+/* BrowseEvent.cs */
+typedef struct BrowseEvent
+{
+    int found;
+    const char *key, *name, *domain, *type;
+    uint8_t ip[4];
+    uint16_t port, txtLen;
+    const char *txtData;
+} BrowseEvent;
+
+typedef void (*BrowseCallback)(BrowseEvent e);
 
 typedef struct Context
 {
     AvahiThreadedPoll *poll;
     AvahiServer *server;
+    struct Browse *browses;
 } Context;
+
+/* One avahi object of a browse: the service browser of one type, or the
+   resolver of one new instance until it answers. */
+typedef struct Lookup
+{
+    struct Lookup *next;
+    struct Browse *browse;
+    char *type;
+    AvahiSServiceBrowser *browser;
+    AvahiSServiceResolver *resolver;
+} Lookup;
+
+typedef struct Browse
+{
+    struct Browse *next;
+    Context *c;
+    BrowseCallback callback;
+    AvahiSServiceTypeBrowser *types;
+    Lookup *lookups;
+} Browse;
+
+static int status_of(AvahiServer *server)
+{
+    switch (avahi_server_errno(server))
+    {
+    case AVAHI_ERR_INVALID_HOST_NAME:
+    case AVAHI_ERR_INVALID_DOMAIN_NAME:
+    case AVAHI_ERR_INVALID_SERVICE_TYPE:
+        return BadParamErr;
+    default:
+        return UnknownErr;
+    }
+}
+
+static Lookup *lookup_new(Browse *b)
+{
+    Lookup *l = calloc(1, sizeof(Lookup));
+
+    l->browse = b;
+    l->next = b->lookups;
+    b->lookups = l;
+    return l;
+}
+
+static void lookup_free(Lookup *l)
+{
+    Lookup **p = &l->browse->lookups;
+
+    while (*p != l)
+    {
+        p = &(*p)->next;
+    }
+    *p = l->next;
+    if (l->browser)
+    {
+        avahi_s_service_browser_free(l->browser);
+    }
+    if (l->resolver)
+    {
+        avahi_s_service_resolver_free(l->resolver);
+    }
+    avahi_free(l->type);
+    free(l);
+}
+
+static void on_resolved(AvahiSServiceResolver *r, AvahiIfIndex interface, AvahiProtocol protocol, AvahiResolverEvent event,
+    const char *name, const char *type, const char *domain, const char *host, const AvahiAddress *a, uint16_t port,
+    AvahiStringList *txt, AvahiLookupResultFlags flags, void *userdata)
+{
+    Lookup *l = userdata;
+
+    if (event == AVAHI_RESOLVER_FOUND)
+    {
+        char key[AVAHI_DOMAIN_NAME_MAX];
+        size_t length = txt ? avahi_string_list_serialize(txt, NULL, 0) : 0;
+        char *data = calloc(1, length + 1);
+        BrowseEvent e = { 1, key, name, domain, type };
+
+        avahi_service_name_join(key, sizeof key, name, type, domain);
+        memcpy(e.ip, &a->data.ipv4.address, 4);
+        e.port = port;
+        avahi_string_list_serialize(txt, data, length + 1);
+        e.txtLen = length;
+        e.txtData = data;
+        l->browse->callback(e);
+        free(data);
+    }
+    lookup_free(l);
+}
+
+static void on_service(AvahiSServiceBrowser *sb, AvahiIfIndex interface, AvahiProtocol protocol, AvahiBrowserEvent event,
+    const char *name, const char *type, const char *domain, AvahiLookupResultFlags flags, void *userdata)
+{
+    Browse *b = userdata;
+
+    if (event == AVAHI_BROWSER_NEW)
+    {
+        Lookup *l = lookup_new(b);
+
+        l->resolver = avahi_s_service_resolver_new(b->c->server, interface, protocol, name, type, domain, AVAHI_PROTO_INET, 0, on_resolved, l);
+        if (!l->resolver)
+        {
+            lookup_free(l);
+        }
+    }
+    else if (event == AVAHI_BROWSER_REMOVE)
+    {
+        char key[AVAHI_DOMAIN_NAME_MAX];
+        BrowseEvent e = { 0, key, name, domain, type };
+
+        avahi_service_name_join(key, sizeof key, name, type, domain);
+        b->callback(e);
+    }
+}
+
+static int browse_type(Browse *b, const char *type, const char *domain)
+{
+    Lookup *l = lookup_new(b);
+
+    l->type = avahi_strdup(type);
+    l->browser = avahi_s_service_browser_new(b->c->server, AVAHI_IF_UNSPEC, AVAHI_PROTO_INET, type, domain, 0, on_service, b);
+    if (!l->browser)
+    {
+        lookup_free(l);
+        return 0;
+    }
+    return 1;
+}
+
+static void on_type(AvahiSServiceTypeBrowser *tb, AvahiIfIndex interface, AvahiProtocol protocol, AvahiBrowserEvent event,
+    const char *type, const char *domain, AvahiLookupResultFlags flags, void *userdata)
+{
+    Browse *b = userdata;
+    Lookup *l = b->lookups;
+
+    if (event != AVAHI_BROWSER_NEW)
+    {
+        return;
+    }
+    while (l && !(l->type && !strcmp(l->type, type)))
+    {
+        l = l->next;
+    }
+    if (!l)
+    {
+        browse_type(b, type, domain);
+    }
+}
+
+static void browse_free(Browse *b)
+{
+    Browse **p = &b->c->browses;
+
+    while (*p != b)
+    {
+        p = &(*p)->next;
+    }
+    *p = b->next;
+    if (b->types)
+    {
+        avahi_s_service_type_browser_free(b->types);
+    }
+    while (b->lookups)
+    {
+        lookup_free(b->lookups);
+    }
+    free(b);
+}
+
+Browse *mDNSDLL_StartBrowse(Context *c, const char *type, const char *domain, BrowseCallback callback, int *status)
+{
+    Browse *b = calloc(1, sizeof(Browse));
+
+    b->c = c;
+    b->callback = callback;
+    avahi_threaded_poll_lock(c->poll);
+    b->next = c->browses;
+    c->browses = b;
+    if (type ? browse_type(b, type, domain)
+             : !!(b->types = avahi_s_service_type_browser_new(c->server, AVAHI_IF_UNSPEC, AVAHI_PROTO_INET, domain, 0, on_type, b)))
+    {
+        *status = NoError;
+    }
+    else
+    {
+        *status = status_of(c->server);
+        browse_free(b);
+        b = NULL;
+    }
+    avahi_threaded_poll_unlock(c->poll);
+    return b;
+}
+
+int mDNSDLL_StopBrowse(Browse *b)
+{
+    AvahiThreadedPoll *poll = b->c->poll;
+
+    avahi_threaded_poll_lock(poll);
+    browse_free(b);
+    avahi_threaded_poll_unlock(poll);
+    return NoError;
+}
 
 void mDNSDLL_Close(Context *c)
 {
     avahi_threaded_poll_stop(c->poll);
+    while (c->browses)
+    {
+        browse_free(c->browses);
+    }
     if (c->server)
     {
         avahi_server_free(c->server);
