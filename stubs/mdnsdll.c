@@ -25,12 +25,28 @@ typedef struct BrowseEvent
 
 typedef void (*BrowseCallback)(BrowseEvent e);
 
+/* ResolveEvent.cs */
+typedef struct ResolveEvent
+{
+    void *resolveContext;
+    uint8_t ip[4];
+} ResolveEvent;
+
+typedef void (*ResolveCallback)(ResolveEvent e, void *callbackContext);
+
 typedef struct Context
 {
     AvahiThreadedPoll *poll;
     AvahiServer *server;
     struct Browse *browses;
+    struct Resolve *resolves;
 } Context;
+
+/* What the lists below have in common: their first member. */
+typedef struct Node
+{
+    struct Node *next;
+} Node;
 
 /* One avahi object of a browse: the service browser of one type, or the
    resolver of one new instance until it answers. */
@@ -52,6 +68,15 @@ typedef struct Browse
     Lookup *lookups;
 } Browse;
 
+typedef struct Resolve
+{
+    struct Resolve *next;
+    Context *c;
+    ResolveCallback callback;
+    void *callbackContext;
+    AvahiSHostNameResolver *resolver;
+} Resolve;
+
 static int status_of(AvahiServer *server)
 {
     switch (avahi_server_errno(server))
@@ -63,6 +88,17 @@ static int status_of(AvahiServer *server)
     default:
         return UnknownErr;
     }
+}
+
+static void unlink_node(void *list, void *node)
+{
+    Node **p = list;
+
+    while (*p != node)
+    {
+        p = &(*p)->next;
+    }
+    *p = ((Node *)node)->next;
 }
 
 static Lookup *lookup_new(Browse *b)
@@ -77,13 +113,7 @@ static Lookup *lookup_new(Browse *b)
 
 static void lookup_free(Lookup *l)
 {
-    Lookup **p = &l->browse->lookups;
-
-    while (*p != l)
-    {
-        p = &(*p)->next;
-    }
-    *p = l->next;
+    unlink_node(&l->browse->lookups, l);
     if (l->browser)
     {
         avahi_s_service_browser_free(l->browser);
@@ -182,13 +212,7 @@ static void on_type(AvahiSServiceTypeBrowser *tb, AvahiIfIndex interface, AvahiP
 
 static void browse_free(Browse *b)
 {
-    Browse **p = &b->c->browses;
-
-    while (*p != b)
-    {
-        p = &(*p)->next;
-    }
-    *p = b->next;
+    unlink_node(&b->c->browses, b);
     if (b->types)
     {
         avahi_s_service_type_browser_free(b->types);
@@ -234,12 +258,82 @@ int mDNSDLL_StopBrowse(Browse *b)
     return NoError;
 }
 
+static void resolve_free(Resolve *r)
+{
+    unlink_node(&r->c->resolves, r);
+    avahi_s_host_name_resolver_free(r->resolver);
+    free(r);
+}
+
+static void on_host(AvahiSHostNameResolver *hr, AvahiIfIndex interface, AvahiProtocol protocol, AvahiResolverEvent event,
+    const char *host_name, const AvahiAddress *a, AvahiLookupResultFlags flags, void *userdata)
+{
+    Resolve *r = userdata;
+
+    if (event == AVAHI_RESOLVER_FOUND)
+    {
+        ResolveEvent e = { r };
+
+        memcpy(e.ip, &a->data.ipv4.address, 4);
+        r->callback(e, r->callbackContext);
+        resolve_free(r);
+    }
+}
+
+Resolve *mDNSDLL_ResolveName(Context *c, const char *name, ResolveCallback callback, void *callbackContext, int *status)
+{
+    Resolve *r = calloc(1, sizeof(Resolve));
+
+    r->c = c;
+    r->callback = callback;
+    r->callbackContext = callbackContext;
+    avahi_threaded_poll_lock(c->poll);
+    r->resolver = avahi_s_host_name_resolver_new(c->server, AVAHI_IF_UNSPEC, AVAHI_PROTO_INET, name, AVAHI_PROTO_INET, 0, on_host, r);
+    if (r->resolver)
+    {
+        r->next = c->resolves;
+        c->resolves = r;
+        *status = NoError;
+    }
+    else
+    {
+        *status = status_of(c->server);
+        free(r);
+        r = NULL;
+    }
+    avahi_threaded_poll_unlock(c->poll);
+    return r;
+}
+
+/* A lookup that has already answered is no longer in the list: left alone. */
+int mDNSDLL_StopResolve(Context *c, Resolve *r)
+{
+    Resolve *pending;
+
+    avahi_threaded_poll_lock(c->poll);
+    pending = c->resolves;
+    while (pending && pending != r)
+    {
+        pending = pending->next;
+    }
+    if (pending)
+    {
+        resolve_free(pending);
+    }
+    avahi_threaded_poll_unlock(c->poll);
+    return NoError;
+}
+
 void mDNSDLL_Close(Context *c)
 {
     avahi_threaded_poll_stop(c->poll);
     while (c->browses)
     {
         browse_free(c->browses);
+    }
+    while (c->resolves)
+    {
+        resolve_free(c->resolves);
     }
     if (c->server)
     {
