@@ -13,7 +13,7 @@
 
 enum { NoError = 0, UnknownErr = -65537, BadParamErr = -65540 };
 
-/* BrowseEvent.cs */
+/* Laid out as src/Sources/BrowseEvent.cs. */
 typedef struct BrowseEvent
 {
     int found;
@@ -25,7 +25,7 @@ typedef struct BrowseEvent
 
 typedef void (*BrowseCallback)(BrowseEvent e);
 
-/* ResolveEvent.cs */
+/* Laid out as src/Sources/ResolveEvent.cs. */
 typedef struct ResolveEvent
 {
     void *resolveContext;
