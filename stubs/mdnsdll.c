@@ -126,6 +126,16 @@ static void lookup_free(Lookup *l)
     free(l);
 }
 
+/* Found and lost events carry the same key: the instance's full name. */
+static void report(Browse *b, BrowseEvent e)
+{
+    char key[AVAHI_DOMAIN_NAME_MAX];
+
+    avahi_service_name_join(key, sizeof key, e.name, e.type, e.domain);
+    e.key = key;
+    b->callback(e);
+}
+
 static void on_resolved(AvahiSServiceResolver *r, AvahiIfIndex interface, AvahiProtocol protocol, AvahiResolverEvent event,
     const char *name, const char *type, const char *domain, const char *host, const AvahiAddress *a, uint16_t port,
     AvahiStringList *txt, AvahiLookupResultFlags flags, void *userdata)
@@ -134,18 +144,16 @@ static void on_resolved(AvahiSServiceResolver *r, AvahiIfIndex interface, AvahiP
 
     if (event == AVAHI_RESOLVER_FOUND)
     {
-        char key[AVAHI_DOMAIN_NAME_MAX];
         size_t length = txt ? avahi_string_list_serialize(txt, NULL, 0) : 0;
         char *data = calloc(1, length + 1);
-        BrowseEvent e = { 1, key, name, domain, type };
+        BrowseEvent e = { 1, NULL, name, domain, type };
 
-        avahi_service_name_join(key, sizeof key, name, type, domain);
         memcpy(e.ip, &a->data.ipv4.address, 4);
         e.port = port;
         avahi_string_list_serialize(txt, data, length + 1);
         e.txtLen = length;
         e.txtData = data;
-        l->browse->callback(e);
+        report(l->browse, e);
         free(data);
     }
     lookup_free(l);
@@ -168,11 +176,9 @@ static void on_service(AvahiSServiceBrowser *sb, AvahiIfIndex interface, AvahiPr
     }
     else if (event == AVAHI_BROWSER_REMOVE)
     {
-        char key[AVAHI_DOMAIN_NAME_MAX];
-        BrowseEvent e = { 0, key, name, domain, type };
+        BrowseEvent e = { 0, NULL, name, domain, type };
 
-        avahi_service_name_join(key, sizeof key, name, type, domain);
-        b->callback(e);
+        report(b, e);
     }
 }
 
