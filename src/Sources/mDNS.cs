@@ -169,6 +169,9 @@ namespace CALDEZO.mDNS
                 NativeMethods.mDNSDLL_StopResolve(this.mDNSContext, resolveContext);
             }
 
+            // Keep the callback alive until the lookup has answered or been stopped.
+            GC.KeepAlive(callback);
+
             return retval;
         }
 
